@@ -91,6 +91,35 @@ public class ThrowableData
     public int id;
 }
 
+[System.Serializable]
+public class SaveData
+{
+    public PlayerData player = new PlayerData();
+    public List<ItemData> items = new List<ItemData>();
+    public List<EnemyData> enemies = new List<EnemyData>();
+    public List<BossData> bosses = new List<BossData>();
+    public List<DoorData> doors = new List<DoorData>();
+    public List<BlastDoorData> blastDoors = new List<BlastDoorData>();
+    public List<ThrowableData> throwables = new List<ThrowableData>();
+    public List<DestroyableData> destroyables = new List<DestroyableData>();
+    public List<ObjectData> objects = new List<ObjectData>();
+    public List<ObjectData> instantiatedObjects = new List<ObjectData>();
+}
+
+[System.Serializable]
+public class SettingData
+{
+    public bool showAmmoAsClips;
+    public bool showHealthBar = true;
+    public bool showScreenBlood = true;
+    public bool disableClickToAim;
+    public int pixelLightCount = 4;
+    public float ambientBrightness = 0.5f;
+    public bool dithering = true;
+    public bool vignette = true;
+    public bool bloom = true;
+}
+
 public class GameManager : MonoBehaviour
 {
     [Header("References")]

@@ -372,7 +372,7 @@ public class Enemy : MonoBehaviour
             if (collision.relativeVelocity.magnitude > 0.5)
             {
                 Door door = collision.collider.GetComponent<Door>();
-                door.Open(false);
+                door.Open(true);
             }
         }
     }

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+
+public class Interactable : MonoBehaviour
+{
+    public List<Sprite> sprites;
+    public UnityEvent onInteract;
+    public int sound;
+}
