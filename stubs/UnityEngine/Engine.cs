@@ -249,7 +249,9 @@ namespace UnityEngine
             SceneManager.Tick();
         }
 
-        static List<MonoBehaviour> Live() => objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList();
+        // What Destroy has doomed gets no more messages, though it goes only at the end of the frame.
+        static List<MonoBehaviour> Live() => objects.Where(o => o.activeInHierarchy && !doomed.Contains(o)).SelectMany(o => o.components)
+            .OfType<MonoBehaviour>().Where(b => !doomed.Contains(b)).ToList();
 
         public static void Broadcast(string message, params object[] args)
         {
@@ -330,7 +332,7 @@ namespace UnityEngine
         // Unity gives a script's serialized fields of list, array, string and [Serializable] class type empty values.
         static void Fill(object o, int depth = 0)
         {
-            for (var type = o.GetType(); type.Assembly != typeof(Object).Assembly && depth < 5; type = type.BaseType)
+            for (var type = o.GetType(); type != typeof(object) && type.Assembly != typeof(Object).Assembly && depth < 5; type = type.BaseType)
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     Type t = f.FieldType;
