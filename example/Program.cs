@@ -41,6 +41,7 @@ public static class Game
 
     static void Command(string[] word)
     {
+        string name = string.Join(" ", word.Skip(1));
         switch (word.FirstOrDefault())
         {
             case null:
@@ -55,18 +56,18 @@ public static class Game
                 GameManager.control.Quit();
                 break;
             case "press":
-                Input.Hold(word[1]);
+                Input.Hold(name);
                 Engine.Step();
-                Input.Release(word[1]);
+                Input.Release(name);
                 break;
             case "hold":
-                Input.Hold(word[1]);
+                Input.Hold(name);
                 break;
             case "release":
-                Input.Release(word[1]);
+                Input.Release(name);
                 break;
             case "axis":
-                Input.SetAxis(word[1], Number(word[2]));
+                Input.SetAxis(string.Join(" ", word[1..^1]), Number(word[^1]));
                 break;
             case "mouse":
                 Input.mousePosition = new Vector3(Number(word[1]), Number(word[2]));
@@ -347,7 +348,7 @@ public static class Game
         cart.AddComponent<Rigidbody2D>();
         cart.AddComponent<ObjectPos>();
 
-        var lever = Make("Lever", 41, 0, null, TriggerLayer);
+        var lever = Make("Lever", 40, 0, null, TriggerLayer);
         Box(lever, 1, 2, true);
         lever.AddComponent<SpriteRenderer>();
         var pull = lever.AddComponent<Interactable>();

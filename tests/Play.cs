@@ -14,6 +14,9 @@ public class Play : IDisposable
     protected readonly string folder = Directory.CreateTempSubdirectory("tyl").FullName;
     protected StringWriter screen;
     protected static readonly string[] NewGame = { "new", "wait 60" };
+    protected static readonly string[] Use = { "press Use", "wait 25" };
+    // From the start, the key (5) to the special key (34.5), through the locked door.
+    protected static readonly string[] ToSpecialKey = NewGame.Concat(Walk(5)).Concat(Use).Concat(Walk(29.5f)).Concat(Use).ToArray();
 
     public Play()
     {
@@ -25,7 +28,7 @@ public class Play : IDisposable
     protected static GameManager Control => GameManager.control;
     protected static Player2D Player => Control.player.GetComponent<Player2D>();
     protected static float X => Control.player.transform.position.x;
-    protected string Saved => File.ReadAllText(Path.Combine(folder, "Save.ken"));
+    protected SaveData Saved => JsonUtility.FromJson<SaveData>(File.ReadAllText(Path.Combine(folder, "Save.ken")));
 
     // Walks that far (a negative number walks left) at 5 units a second.
     protected static string[] Walk(float units) => new[] { "axis Horizontal " + Math.Sign(units), "wait " + Math.Round(Math.Abs(units) * 10), "axis Horizontal 0", "wait 1" };
