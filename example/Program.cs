@@ -167,7 +167,7 @@ public static class Game
         enemyPrefab = Engine.Prefab("Enemy");
         enemyPrefab.layer = EnemyLayer;
         Box(enemyPrefab, 1, 2);
-        enemyPrefab.AddComponent<Rigidbody2D>();
+        enemyPrefab.AddComponent<Rigidbody2D>().mass = 10;
         enemyPrefab.AddComponent<Animator>();
         for (int i = 0; i < 3; i++)
             enemyPrefab.AddComponent<AudioSource>();

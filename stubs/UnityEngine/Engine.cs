@@ -44,6 +44,7 @@ namespace UnityEngine
             if (o) Engine.doomed.Add(o);
         }
         public static void DestroyImmediate(Object o) => Engine.Kill(o);
+        public static T[] FindObjectsOfType<T>() => Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<T>()).ToArray();
         public static void DontDestroyOnLoad(Object o) => ((o as Component)?.gameObject ?? (GameObject)o).kept = true;
     }
 
