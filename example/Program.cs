@@ -178,6 +178,7 @@ public static class Game
         enemy.shot = Make("Shot", 0.6f, 1.2f, enemyPrefab.transform).transform;
         enemyPrefab.AddComponent<HealthBar>().bar = Picture("Health bar", enemyPrefab.transform);
         enemy.detectionRange = 10;
+        enemy.speed = new Vector2(20, 0);
         enemy.raycastOffset = new Vector3(0, 1);
         enemy.coverMask = ToPlayer;
         enemy.layerMask = ToPlayer;
@@ -199,6 +200,7 @@ public static class Game
         bossPrefab = Engine.Prefab("Boss");
         bossPrefab.layer = EnemyLayer;
         Box(bossPrefab, 2, 3);
+        bossPrefab.AddComponent<Rigidbody2D>().mass = 20;
         bossPrefab.AddComponent<Animator>();
         bossPrefab.AddComponent<Boss>();
 
@@ -235,7 +237,7 @@ public static class Game
     }
 
     // Scene 1: the level, left to right: a pit, a trigger NPC, the start, pickups, a note, an NPC, a wooden
-    // bridge, guns, a crate and a barrel, doors, an enemy, a lever, a gate and a blast door, a cave, a boss, the exit.
+    // bridge, guns, a cave with a crate and a barrel, doors, an enemy, a lever, a gate and a blast door, a boss, the exit.
     static void Tutorial()
     {
         var camera = Make("Main camera", 30, 0);
@@ -360,8 +362,8 @@ public static class Game
         var sound = Make("Ambience", 0, 0);
         sound.AddComponent<AudioSource>();
         sound.AddComponent<SoundManager>().clips = new[] { Clip("wind"), Clip("cave hum") };
-        var cave = Make("Cave", 49.5f, 0, null, TriggerLayer);
-        Box(cave, 5, 4, true);
+        var cave = Make("Cave", 27.5f, 0, null, TriggerLayer);
+        Box(cave, 7, 4, true);
         var area = cave.AddComponent<SoundArea>();
         area.clipIndex = 1;
         area.snapshot = new AudioMixerSnapshot { name = "Cave" };

@@ -17,6 +17,11 @@ public class Play : IDisposable
     protected static readonly string[] Use = { "press Use", "wait 25" };
     // From the start, the key (5) to the special key (34.5), through the locked door.
     protected static readonly string[] ToSpecialKey = NewGame.Concat(Walk(5)).Concat(Use).Concat(Walk(29.5f)).Concat(Use).ToArray();
+    // The same with the bat (21), then Use opens the special door (36), and the enemy behind it comes.
+    protected static readonly string[] ToEnemy = NewGame.Concat(Walk(5)).Concat(Use).Concat(Walk(16)).Concat(Use).Concat(Walk(13.5f)).Concat(Use).Concat(Use).ToArray();
+
+    protected static T Find<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().Single(c => c.name == name);
+    protected int Count(string line) => screen.ToString().Split('\n').Count(l => l == line);
 
     public Play()
     {
@@ -39,7 +44,7 @@ public class Play : IDisposable
         Console.SetOut(screen = new StringWriter());
         try
         {
-            Game.Run(new Script(steps.SelectMany(s => s as string[] ?? new[] { s }).GetEnumerator()));
+            Game.Run(new Script(steps.SelectMany(s => s as object[] ?? new[] { s }).GetEnumerator()));
         }
         finally
         {

@@ -1,0 +1,118 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The level: doors, notes, dialog, enemies, bosses, destroyables and sound.
+public class LevelTests : Play
+{
+    [Fact]
+    public void ALockedDoorOpensWithAKeyWhenBumped()
+    {
+        Run(NewGame, Walk(5), Use, Walk(28.5f));
+        Assert.True(Find<Door>("Door").open);
+        Assert.Equal(0, Control.keys);
+        Assert.True(X > 33);
+    }
+
+    [Fact]
+    public void DoorsKeepTheirRules()
+    {
+        Run(NewGame, Walk(33), (Action)(() =>
+        {
+            Assert.False(Find<Door>("Door").open);
+            Assert.Equal(1, Count("Text: Locked"));
+            Assert.Equal(32.25f, X, 2);
+            Control.keys = 2;
+        }), Walk(-1), Walk(4), (Action)(() =>
+        {
+            Assert.True(Find<Door>("Door").open);
+            Assert.False(Find<Door>("Special door").open);
+            Assert.Equal(1, Control.keys);
+        }), Walk(-0.9f), Use, Walk(1), (Action)(() =>
+        {
+            Assert.True(Find<Door>("Special door").open);
+            Assert.Equal(1, Control.keys);
+            Assert.Equal(0, Control.specialKeys);
+        }), Walk(8), (Action)(() => Assert.Equal(1, Count("Text: Unopenable"))), Walk(-3), Use, Walk(15), (Action)(() =>
+        {
+            Assert.True(Find<Door>("Gate").open);
+            Assert.True(Find<BlastDoor>("Blast door").open);
+            Assert.Equal(1, Count("Player plays lever"));
+        }), Walk(5), (Action)(() =>
+        {
+            Assert.False(Find<Door>("Exit").open);
+            Assert.Equal(1, Count("Text: Kill the boss first"));
+        }));
+    }
+
+    [Fact]
+    public void AnEnemyBumpsLockedDoorsOpenWithoutSpendingAKey()
+    {
+        Run(NewGame, Walk(5), Use, Walk(8), Use, "press Reload", "wait 60", Walk(19), "mouse 1900 540", "hold Aim", "wait 5", "press Fire1", "release Aim", "wait 500");
+        Assert.True(Find<Door>("Special door").open);
+        Assert.True(Find<Door>("Door").open);
+        Assert.Equal(1, Control.keys);
+    }
+
+    [Fact]
+    public void UseOpensANoteAndWalkingAwayClosesIt()
+    {
+        Run(NewGame, Walk(7), "press Use", (Action)(() =>
+        {
+            Assert.True(Control.guiManager.note.activeSelf);
+            Assert.False(Control.guiManager.ammoText.gameObject.activeSelf);
+            Assert.Equal("Keep your lighter close.", Control.guiManager.noteBodyText.text);
+            Assert.Equal(7f, Saved.player.playerX, 1);
+        }), Walk(2));
+        Assert.False(Control.guiManager.note.activeSelf);
+        Assert.True(Control.guiManager.ammoText.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TalkingShowsBubblesAndAnswersThenTheChosenBranch()
+    {
+        var oldMan = (DialogGenerator)null;
+        Run(NewGame, Walk(10), "press Use", (Action)(() =>
+        {
+            oldMan = Find<DialogGenerator>("Old man");
+            Assert.True(Control.talkingToNpc);
+        }), "wait 130", (Action)(() => Assert.Equal("2. No", Control.guiManager.answers[1].text)), "press 1", "wait 120");
+        Assert.Contains("Speech: Hello.", screen.ToString());
+        Assert.Contains("Speech: Thank you.", screen.ToString());
+        Assert.Equal(5, Control.reputation);
+        Assert.Equal(1, Control.healAmmo);
+        Assert.Equal("", Control.guiManager.answers[0].text);
+        Assert.Equal("No", oldMan.dialog.branches.Single().answer);
+        Assert.Equal(5, Saved.player.reputation);
+    }
+
+    [Fact]
+    public void ATriggerNpcTalksWhenPassedAndLeavingStopsIt()
+    {
+        Run(NewGame, Walk(-4), (Action)(() =>
+        {
+            Assert.Contains("Speech: Psst.", screen.ToString());
+            Assert.True(Control.talkingToNpc);
+        }), Walk(-2));
+        Assert.False(Control.talkingToNpc);
+    }
+
+    [Fact]
+    public void AnEnemySeesShootsHitsAndDiesAttacking()
+    {
+        var enemy = (Enemy)null;
+        bool shot = false;
+        Run(ToEnemy, (Action)(() =>
+        {
+            enemy = Control.enemies.Single();
+            Assert.InRange(enemy.cooldown, 400, 500);
+        }), Enumerable.Repeat(new object[] { "wait 1", (Action)(() => shot |= UnityEngine.Object.FindObjectsOfType<EnemyBullet>().Any()) }, 60).SelectMany(s => s).ToArray(),
+            "wait 200", (Action)(() => Assert.True(shot && Control.health < 100)), Enumerable.Repeat(new[] { "press Middle Mouse", "wait 25" }, 16).SelectMany(s => s).ToArray());
+        Assert.True(enemy == null);
+        Assert.True(enemy.gameObject != null);
+        Assert.Equal(0f, enemy.GetComponent<HealthBar>().healthDisplay);
+        Assert.Equal(1, Count("Enemy(Clone) plays enemy death"));
+    }
+}
