@@ -115,4 +115,29 @@ public class LevelTests : Play
         Assert.Equal(0f, enemy.GetComponent<HealthBar>().healthDisplay);
         Assert.Equal(1, Count("Enemy(Clone) plays enemy death"));
     }
+
+    [Fact]
+    public void ABossDiesIntoADeadBossAndThenTheExitOpens()
+    {
+        Run(ToEnemy, Walk(5.6f), Use, Walk(12.5f), "press Middle Mouse", "wait 30", (Action)(() =>
+        {
+            Assert.Empty(Control.bosses);
+            Assert.Null(Find<DeadBoss>("Boss(Clone)").GetComponent<Boss>());
+        }), "press Middle Mouse", "wait 60", (Action)(() =>
+        {
+            Assert.Equal(1, Control.bossesKilled);
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<DeadBoss>());
+        }), Walk(5));
+        Assert.True(Find<Door>("Exit").open);
+    }
+
+    [Fact]
+    public void FootstepsFollowTheSurfaceAndTheCaveSwitchesTheAmbience()
+    {
+        Run(NewGame, Walk(13), (Action)(() => Assert.Contains("Player plays step on wood", screen.ToString())), Walk(13));
+        Assert.Equal(1, SoundManager.sound.soundIndex);
+        Assert.Contains("Mixer snapshot: Cave", screen.ToString());
+        Assert.Contains("Ambience plays cave hum", screen.ToString());
+        Assert.Contains("Player plays step in cave", screen.ToString());
+    }
 }

@@ -63,4 +63,114 @@ public class PlayerTests : Play
         Assert.Equal(8, screen.ToString().Split('\n').Count(l => l == "Player plays pistol shot"));
         Assert.Contains("Player plays empty click", screen.ToString());
     }
+
+    [Fact]
+    public void ReloadsByClipOrBulletByBullet()
+    {
+        Run(NewGame, Walk(13), Use, "press Reload", "wait 40", (Action)(() => Assert.Equal(0, Control.ammoInClip[0])), "wait 20", (Action)(() =>
+        {
+            Assert.Equal(8, Control.ammoInClip[0]);
+            Assert.Equal(8, Control.ammo[0]);
+        }), Walk(10), Use, "press Reload", "wait 35", (Action)(() => Assert.Equal(2, Control.ammoInClip[1])), "wait 100");
+        Assert.Equal(6, Control.ammoInClip[1]);
+        Assert.Equal(12, Control.ammo[1]);
+        Assert.Equal(6, Count("Player plays revolver reload"));
+    }
+
+    [Fact]
+    public void AutomaticGunsFireWhileFire1IsHeld()
+    {
+        Run(NewGame, Walk(25), Use, "press Reload", "wait 100", "mouse 1900 540", "hold Aim", "hold Fire1", "wait 30", "release Fire1");
+        Assert.InRange(Control.ammoInClip[2], 17, 19);
+    }
+
+    [Fact]
+    public void TheBatBreaksABarrel()
+    {
+        Run(NewGame, Walk(21), Use, Walk(7), "press Middle Mouse", "wait 2");
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<Destroyable>());
+        Assert.Contains("Destroyable broken", screen.ToString());
+        Assert.DoesNotContain(Control.destroyables, d => d != null);
+    }
+
+    [Fact]
+    public void ACrateIsPickedUpAimedAlongItsTrajectoryAndThrown()
+    {
+        var crate = (Throwable)null;
+        Run(NewGame, Walk(27), "press Use", (Action)(() =>
+        {
+            crate = Player.thrower;
+            Assert.Equal(0, crate.GetComponent<Rigidbody2D>().gravityScale);
+        }), "mouse 1900 1000", "hold Aim", "wait 2", (Action)(() =>
+        {
+            var line = Player.laser.GetComponent<LineRenderer>();
+            Assert.True(line.positionCount > 2);
+            Assert.True(line.GetPosition(1).x > line.GetPosition(0).x && line.GetPosition(1).y > line.GetPosition(0).y);
+        }), "press Fire1", "release Aim", (Action)(() => Assert.Null(Player.thrower)), "wait 100");
+        Assert.True(crate.transform.position.x > 30);
+        Assert.Equal(0f, crate.transform.position.y, 2);
+    }
+
+    [Fact]
+    public void CrawlingDropsWhatIsHeld()
+    {
+        var crate = (Throwable)null;
+        Run(NewGame, Walk(27), "press Use", (Action)(() => crate = Player.thrower), "axis Vertical -1", "wait 2");
+        Assert.Null(Player.thrower);
+        Assert.Equal(1, crate.GetComponent<Rigidbody2D>().gravityScale);
+    }
+
+    [Fact]
+    public void TheHudShowsHealthAmmoKeysReputationAndTheItem()
+    {
+        Run(NewGame, Walk(5), Use, (Action)(() => Assert.Contains("Keys: x 1", screen.ToString())), Walk(8), Use, (Action)(() =>
+        {
+            Assert.Contains("Ammo: 16", screen.ToString());
+            Assert.Equal("gun icon 0", Control.guiManager.item.sprite.name);
+            Control.settings.showAmmoAsClips = true;
+            Control.health = 40;
+        }), "wait 1", (Action)(() =>
+        {
+            Assert.Equal("2", Control.guiManager.ammoText.text);
+            Assert.Equal(0.4f, Control.guiManager.health.fillAmount, 3);
+            Assert.Equal(0.75f - 40 * 0.01333f, Control.guiManager.damage.color.a, 3);
+        }), Walk(4), Use, Walk(2), Use);
+        Assert.Equal("item icon 2", Control.guiManager.item.sprite.name);
+        Assert.Equal("1", Control.guiManager.ammoInClipText.text);
+        Assert.Equal("", Control.guiManager.ammoText.text);
+    }
+
+    [Fact]
+    public void FallingHurts()
+    {
+        Run(NewGame, Walk(-9.5f), "wait 150");
+        Assert.Equal(-30f, Control.player.transform.position.y, 2);
+        Assert.InRange(Control.health, 70, 80);
+    }
+
+    [Fact]
+    public void EnemyBulletsHurtThePlayer()
+    {
+        Run(NewGame, (Action)(() =>
+        {
+            var bullet = UnityEngine.Object.Instantiate(Control.enemyPrefabs[0].GetComponent<Enemy>().attacks[0].prefab, new Vector3(-6, 1), Quaternion.identity);
+            bullet.GetComponent<Rigidbody2D>().AddRelativeForce(new Vector2(10, 0), ForceMode2D.Impulse);
+            bullet.GetComponent<EnemyBullet>().damage = 5;
+        }), "wait 40");
+        Assert.Equal(95, Control.health);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<EnemyBullet>());
+    }
+
+    [Fact]
+    public void DyingSlowsTimeAndLoadsTheLastSave()
+    {
+        int died = 0;
+        Run(ToEnemy, (Action)(() => Control.onDie.AddListener(() => died++)), "wait 1500", (Action)(() =>
+        {
+            Assert.Equal(1, died);
+            Assert.True(Control.loading);
+            Assert.Equal(100, Control.health);
+            Assert.Equal(34.4f, X, 1);
+        }));
+    }
 }
