@@ -345,7 +345,7 @@ public static class Game
         var exit = Door("Exit", 58, objects);
         exit.requireDeadBoss = true;
         exit.onOpen.AddListener(() => hud.StartCoroutine(hud.FadeTo(1, 0.25f, Color.black, "MENU")));
-        var cart = Make("Cart", 50, 0, objects, ObjectLayer);
+        var cart = Make("Cart", 50, 3, objects, ObjectLayer);
         Box(cart, 1, 1);
         cart.AddComponent<Rigidbody2D>();
         cart.AddComponent<ObjectPos>();

@@ -40,6 +40,7 @@ public class GameTests : Play
         Run(ToSpecialKey, "quit");
         Run("load", "wait 5", (Action)(() =>
         {
+            Assert.Equal(0f, Find<ObjectPos>("Cart").transform.position.y, 2);
             Assert.Equal(34.4f, X, 1);
             Assert.Equal(0, Control.keys);
             Assert.Equal(1, Control.specialKeys);
@@ -49,6 +50,10 @@ public class GameTests : Play
             Assert.Equal(8, items.Count);
             Assert.All(items, i => Assert.True(i.loaded));
             Assert.DoesNotContain(items, i => i.itemName == "Key");
+            Assert.True(UnityEngine.Object.FindObjectsOfType<Enemy>().Single().loaded);
+            Assert.True(UnityEngine.Object.FindObjectsOfType<Boss>().Single().loaded);
+            Assert.True(UnityEngine.Object.FindObjectsOfType<Throwable>().Single().loaded);
+            Assert.True(UnityEngine.Object.FindObjectsOfType<Destroyable>().Single().loaded);
         }));
     }
 

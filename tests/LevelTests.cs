@@ -86,6 +86,7 @@ public class LevelTests : Play
         Assert.Equal("", Control.guiManager.answers[0].text);
         Assert.Equal("No", oldMan.dialog.branches.Single().answer);
         Assert.Equal(5, Saved.player.reputation);
+        Assert.Contains("Reputation: 5", screen.ToString());
     }
 
     [Fact]
@@ -112,7 +113,7 @@ public class LevelTests : Play
             "wait 200", (Action)(() => Assert.True(shot && Control.health < 100)), Enumerable.Repeat(new[] { "press Middle Mouse", "wait 25" }, 16).SelectMany(s => s).ToArray());
         Assert.True(enemy == null);
         Assert.True(enemy.gameObject != null);
-        Assert.Equal(0f, enemy.GetComponent<HealthBar>().healthDisplay);
+        Assert.Equal(0f, enemy.GetComponent<HealthBar>().bar.fillAmount);
         Assert.Equal(1, Count("Enemy(Clone) plays enemy death"));
     }
 

@@ -106,6 +106,7 @@ public class PlayerTests : Play
             var line = Player.laser.GetComponent<LineRenderer>();
             Assert.True(line.positionCount > 2);
             Assert.True(line.GetPosition(1).x > line.GetPosition(0).x && line.GetPosition(1).y > line.GetPosition(0).y);
+            Assert.True(line.GetPosition(2).y - line.GetPosition(1).y < line.GetPosition(1).y - line.GetPosition(0).y);
         }), "press Fire1", "release Aim", (Action)(() => Assert.Null(Player.thrower)), "wait 100");
         Assert.True(crate.transform.position.x > 30);
         Assert.Equal(0f, crate.transform.position.y, 2);
@@ -159,6 +160,20 @@ public class PlayerTests : Play
         }), "wait 40");
         Assert.Equal(95, Control.health);
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<EnemyBullet>());
+    }
+
+    [Fact]
+    public void TheBatSendsAnEnemyBulletAway()
+    {
+        var bullet = (GameObject)null;
+        Run(NewGame, Walk(21), Use, (Action)(() =>
+        {
+            bullet = UnityEngine.Object.Instantiate(Control.enemyPrefabs[0].GetComponent<Enemy>().attacks[0].prefab, new Vector3(25.5f, 1.5f), Quaternion.Euler(0, 0, 180));
+            bullet.GetComponent<Rigidbody2D>().AddRelativeForce(new Vector2(10, 0), ForceMode2D.Impulse);
+            bullet.GetComponent<EnemyBullet>().damage = 5;
+        }), "wait 14", "press Middle Mouse", "wait 30");
+        Assert.Equal(100, Control.health);
+        Assert.True(bullet.GetComponent<Rigidbody2D>().velocity.y > 5);
     }
 
     [Fact]
