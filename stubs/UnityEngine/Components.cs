@@ -87,7 +87,7 @@ namespace UnityEngine
         static string path;
         public static string persistentDataPath
         {
-            get => Directory.CreateDirectory(path ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", "TakeYourLighter")).FullName;
+            get => Directory.CreateDirectory(path ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "unity3d", "TakeYourLighter")).FullName;
             set => path = value;
         }
         public static void Quit() => Engine.quit = true;
@@ -202,7 +202,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name;
-        public int buildIndex;
     }
 
     public static class SceneManager
@@ -221,7 +220,7 @@ namespace UnityEngine.SceneManagement
             int index = scenes.FindIndex(s => s.name == sceneName);
             foreach (var go in Engine.objects.Where(o => o.transform.parent == null && !o.kept && !o.prefab).ToList())
                 Engine.Kill(go);
-            active = new Scene { name = sceneName, buildIndex = index };
+            active = new Scene { name = sceneName };
             Engine.building = true;
             scenes[index].build();
             Engine.building = false;

@@ -69,8 +69,6 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)Engine.Add(this, typeof(T));
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public bool CompareTag(string t) => tag == t;
-
         public void SetActive(bool value)
         {
             active = value;
@@ -109,7 +107,6 @@ namespace UnityEngine
         internal List<Transform> children = new List<Transform>();
 
         public Transform parent => up;
-        public int childCount => children.Count;
         public Vector3 lossyScale => up == null ? localScale : Vector3.Scale(up.lossyScale, localScale);
         public Vector3 position
         {
