@@ -177,7 +177,7 @@ public class PlayerTests : Play
     }
 
     [Fact]
-    public void DyingSlowsTimeAndLoadsTheLastSave()
+    public void DyingRunsOnDieAndLoadsTheLastSave()
     {
         int died = 0;
         Run(ToEnemy, (Action)(() => Control.onDie.AddListener(() => died++)), "wait 1500", (Action)(() =>
