@@ -55,6 +55,9 @@ public static class Game
             case "quit":
                 GameManager.control.Quit();
                 break;
+            case "close":
+                GameManager.control.guiManager.CloseNote();
+                break;
             case "press":
                 Input.Hold(name);
                 Engine.Step();
@@ -77,7 +80,7 @@ public static class Game
                     Engine.Step();
                 break;
             default:
-                Console.WriteLine("Commands: new, load, quit, press NAME, hold NAME, release NAME, axis NAME VALUE, mouse X Y, wait N");
+                Console.WriteLine("Commands: new, load, quit, close, press NAME, hold NAME, release NAME, axis NAME VALUE, mouse X Y, wait N");
                 break;
         }
     }

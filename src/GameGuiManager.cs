@@ -144,7 +144,6 @@ public class GameGuiManager : MonoBehaviour
         }
         Debug.Log("Opened Note");
         Time.timeScale = 0;
-        Time.timeScale = 1;
         Cursor.lockState = CursorLockMode.None;
     }
 

@@ -198,6 +198,7 @@ public class GameManager : MonoBehaviour
         skipMenuAnimation = true;
         loading = false;
         bossesKilled = 0;
+        reputation = 0;
         health = 100;
         keys = 0;
         specialKeys = 0;

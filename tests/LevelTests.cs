@@ -57,7 +57,7 @@ public class LevelTests : Play
     }
 
     [Fact]
-    public void UseOpensANoteAndWalkingAwayClosesIt()
+    public void UseOpensANoteThatPausesTheGameUntilItIsClosed()
     {
         Run(NewGame, Walk(7), "press Use", (Action)(() =>
         {
@@ -65,7 +65,12 @@ public class LevelTests : Play
             Assert.False(Control.guiManager.ammoText.gameObject.activeSelf);
             Assert.Equal("Keep your lighter close.", Control.guiManager.noteBodyText.text);
             Assert.Equal(7f, Saved.player.playerX, 1);
-        }), Walk(2));
+        }), Walk(2), (Action)(() =>
+        {
+            Assert.Equal(0, Time.timeScale);
+            Assert.Equal(7f, X, 1);
+        }), "close");
+        Assert.Equal(1, Time.timeScale);
         Assert.False(Control.guiManager.note.activeSelf);
         Assert.True(Control.guiManager.ammoText.gameObject.activeSelf);
     }
@@ -78,26 +83,31 @@ public class LevelTests : Play
         {
             oldMan = Find<DialogGenerator>("Old man");
             Assert.True(Control.talkingToNpc);
-        }), "wait 130", (Action)(() => Assert.Equal("2. No", Control.guiManager.answers[1].text)), "press 1", "wait 120");
-        Assert.Contains("Speech: Hello.", screen.ToString());
-        Assert.Contains("Speech: Thank you.", screen.ToString());
-        Assert.Equal(5, Control.reputation);
-        Assert.Equal(1, Control.healAmmo);
-        Assert.Equal("", Control.guiManager.answers[0].text);
-        Assert.Equal("No", oldMan.dialog.branches.Single().answer);
-        Assert.Equal(5, Saved.player.reputation);
-        Assert.Contains("Reputation: 5", screen.ToString());
+        }), "wait 130", (Action)(() => Assert.Equal("2. No", Control.guiManager.answers[1].text)), "press 1", "wait 120", (Action)(() =>
+        {
+            Assert.Contains("Speech: Hello.", screen.ToString());
+            Assert.Contains("Speech: Thank you.", screen.ToString());
+            Assert.Equal(5, Control.reputation);
+            Assert.Equal(1, Control.healAmmo);
+            Assert.Equal("", Control.guiManager.answers[0].text);
+            Assert.Equal("No", oldMan.dialog.branches.Single().answer);
+            Assert.Equal(5, Saved.player.reputation);
+            Assert.Contains("Reputation: 5", screen.ToString());
+        }), NewGame);
+        Assert.Equal(0, Control.reputation);
     }
 
     [Fact]
     public void ATriggerNpcTalksWhenPassedAndLeavingStopsIt()
     {
-        Run(NewGame, Walk(-4), (Action)(() =>
+        Run(NewGame, (Action)(() => Find<DialogGenerator>("Stranger").dialog.branches.Add(new DialogBranch { answer = "Who?" })), Walk(-4), "wait 20", (Action)(() =>
         {
             Assert.Contains("Speech: Psst.", screen.ToString());
             Assert.True(Control.talkingToNpc);
+            Assert.Equal("1. Who?", Control.guiManager.answers[0].text);
         }), Walk(-2));
         Assert.False(Control.talkingToNpc);
+        Assert.Equal("", Control.guiManager.answers[0].text);
     }
 
     [Fact]
@@ -105,22 +115,36 @@ public class LevelTests : Play
     {
         var enemy = (Enemy)null;
         bool shot = false;
+        int attacksAtDeath = -1;
         Run(ToEnemy, (Action)(() =>
         {
             enemy = Control.enemies.Single();
             Assert.InRange(enemy.cooldown, 400, 500);
+            enemy.health = 2;
+            enemy.onDeathAttack = 1;
         }), Enumerable.Repeat(new object[] { "wait 1", (Action)(() => shot |= UnityEngine.Object.FindObjectsOfType<EnemyBullet>().Any()) }, 60).SelectMany(s => s).ToArray(),
-            "wait 200", (Action)(() => Assert.True(shot && Control.health < 100)), Enumerable.Repeat(new[] { "press Middle Mouse", "wait 25" }, 16).SelectMany(s => s).ToArray());
+            "wait 200", (Action)(() => Assert.True(shot && Control.health < 100)), Enumerable.Repeat(new object[] { "press Middle Mouse", (Action)(() =>
+            {
+                if (attacksAtDeath < 0 && enemy.health <= 0)
+                    attacksAtDeath = Count("Enemy Attack");
+            }), "wait 25" }, 16).SelectMany(s => s).ToArray());
         Assert.True(enemy == null);
         Assert.True(enemy.gameObject != null);
         Assert.Equal(0f, enemy.GetComponent<HealthBar>().bar.fillAmount);
         Assert.Equal(1, Count("Enemy(Clone) plays enemy death"));
+        Assert.Equal(attacksAtDeath + 1, Count("Enemy Attack"));
+
+        // With only projectile attacks, an enemy that comes close keeps going.
+        float closest = float.MaxValue;
+        Run(ToEnemy, (Action)(() => (enemy = Control.enemies.Single()).attacks = enemy.attacks.Take(1).ToArray()),
+            Enumerable.Repeat(new object[] { "wait 10", (Action)(() => closest = Math.Min(closest, Math.Abs(enemy.transform.position.x - X))) }, 30).SelectMany(s => s).ToArray());
+        Assert.True(closest < 2);
     }
 
     [Fact]
     public void ABossDiesIntoADeadBossAndThenTheExitOpens()
     {
-        Run(ToEnemy, Walk(5.6f), Use, Walk(12.5f), "press Middle Mouse", "wait 30", (Action)(() =>
+        Run(ToEnemy, Walk(5.6f), Use, Walk(12.5f), Enumerable.Repeat(new[] { "press Middle Mouse", "wait 25" }, 6).SelectMany(s => s).ToArray(), (Action)(() =>
         {
             Assert.Empty(Control.bosses);
             Assert.Null(Find<DeadBoss>("Boss(Clone)").GetComponent<Boss>());

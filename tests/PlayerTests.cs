@@ -71,10 +71,16 @@ public class PlayerTests : Play
         {
             Assert.Equal(8, Control.ammoInClip[0]);
             Assert.Equal(8, Control.ammo[0]);
-        }), Walk(10), Use, "press Reload", "wait 35", (Action)(() => Assert.Equal(2, Control.ammoInClip[1])), "wait 100");
-        Assert.Equal(6, Control.ammoInClip[1]);
-        Assert.Equal(12, Control.ammo[1]);
-        Assert.Equal(6, Count("Player plays revolver reload"));
+        }), Walk(10), Use, "press Reload", "wait 35", (Action)(() => Assert.Equal(2, Control.ammoInClip[1])), "wait 100", (Action)(() =>
+        {
+            Assert.Equal(6, Control.ammoInClip[1]);
+            Assert.Equal(12, Control.ammo[1]);
+            Assert.Equal(6, Count("Player plays revolver reload"));
+            Control.ammoInClip[1] = 2;
+            Control.ammo[1] = 3;
+        }), "press Reload", "wait 100");
+        Assert.Equal(5, Control.ammoInClip[1]);
+        Assert.Equal(0, Control.ammo[1]);
     }
 
     [Fact]
@@ -87,7 +93,8 @@ public class PlayerTests : Play
     [Fact]
     public void TheBatBreaksABarrel()
     {
-        Run(NewGame, Walk(21), Use, Walk(7), "press Middle Mouse", "wait 2");
+        Run(NewGame, Walk(21), Use, Walk(7), "press Middle Mouse", "wait 25", (Action)(() => Assert.Equal(20, UnityEngine.Object.FindObjectsOfType<Destroyable>().Single().health)),
+            "press Middle Mouse", "wait 25", "press Middle Mouse", "wait 2");
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<Destroyable>());
         Assert.Contains("Destroyable broken", screen.ToString());
         Assert.DoesNotContain(Control.destroyables, d => d != null);

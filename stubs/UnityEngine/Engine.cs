@@ -97,6 +97,7 @@ namespace UnityEngine
         [NonSerialized] internal bool awoken, started;
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.Run(this, routine);
         public void StopCoroutine(IEnumerator routine) => Engine.coroutines.RemoveAll(c => c.routine == routine);
+        public void StopAllCoroutines() => Engine.coroutines.RemoveAll(c => c.owner == this);
     }
 
     public class Transform : Component

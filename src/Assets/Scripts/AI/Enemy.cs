@@ -132,7 +132,7 @@ public class Enemy : MonoBehaviour
                 }
                 else
                 {
-                    if (attackDelay < Time.time)
+                    if (attackDelay < Time.time && System.Array.Exists(attacks, a => a.type != AttackType.Projectile))
                     {
                         EnemyAttack att = attacks[Random.Range(0, attacks.Length)];
                         while(att.type != AttackType.Melee && att.type != AttackType.Slam && att.type != AttackType.Area)
@@ -232,6 +232,7 @@ public class Enemy : MonoBehaviour
             
         speedMult = 1f;
         Debug.Log("Enemy Attack");
+        if (dead) Destroy(this);
     }
 
 
@@ -260,6 +261,7 @@ public class Enemy : MonoBehaviour
         PlaySound(deathSound);
         anim.SetTrigger("Die");
         audioSources[1].Stop();
+        StopAllCoroutines();
         if (attackOnDeath)
             StartCoroutine(Attack(attacks[onDeathAttack], false));
         foreach (Collider2D collider in GetComponents<Collider2D>())
@@ -270,7 +272,7 @@ public class Enemy : MonoBehaviour
         {
             collider.enabled = false;
         }
-        Destroy(this);
+        if (!attackOnDeath) Destroy(this);
     }
 
     bool CanSeePlayer()

@@ -48,6 +48,7 @@ public class DialogGenerator : MonoBehaviour
     {
         if (runningDialog != null) StopCoroutine(runningDialog);
         GameManager.control.talkingToNpc = false;
+        GameManager.control.guiManager.CloseDialogAnswers();
         Destroy(speechBubble);
     }
 

@@ -590,7 +590,7 @@ public class Player2D : MonoBehaviour
 
         if (gun.reloadPerBullet)
         {
-            int reloadCount = GameManager.control.ammo[GameManager.control.gun] < gun.ammoPerClip ? GameManager.control.ammo[GameManager.control.gun] - GameManager.control.ammoInClip[GameManager.control.gun] : gun.ammoPerClip - GameManager.control.ammoInClip[GameManager.control.gun];
+            int reloadCount = GameManager.control.ammo[GameManager.control.gun] < gun.ammoPerClip - GameManager.control.ammoInClip[GameManager.control.gun] ? GameManager.control.ammo[GameManager.control.gun] : gun.ammoPerClip - GameManager.control.ammoInClip[GameManager.control.gun];
 
             if (gun.clipPrefab != null)
             {
@@ -663,12 +663,14 @@ public class Player2D : MonoBehaviour
         anim.SetTrigger("Hit");
 
         Quaternion bulletDir = Quaternion.Euler(0, 0, 90);
+        List<Collider2D> hitColliders = new List<Collider2D>();
 
         for (float i = 0; i > -135; i -= 5)
         {
             RaycastHit2D hit = Physics2D.Raycast(transform.position + new Vector3(0, 1), bulletDir * Vector2.right, 2, layerMask);
-            if (hit.collider != null)
+            if (hit.collider != null && !hitColliders.Contains(hit.collider))
             {
+                hitColliders.Add(hit.collider);
                 PlaySound(hitSound);
                 if (hit.collider.GetComponent<Rigidbody2D>() != null)
                 {
