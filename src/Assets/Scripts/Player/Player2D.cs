@@ -186,9 +186,9 @@ public class Player2D : MonoBehaviour
             anim.SetBool("Holding", true);
             anim.SetBool("Heavy", throwable.heavy);
             thrower = throwable;
-            foreach (var item in thrower.GetComponents<Collider2D>())
+            foreach (var collider in thrower.GetComponents<Collider2D>())
             {
-                item.enabled = false;
+                collider.enabled = false;
             }
             thrower.GetComponent<Rigidbody2D>().angularVelocity = 0;
         }
@@ -234,9 +234,9 @@ public class Player2D : MonoBehaviour
                 {
                     rb.gravityScale = 1;
                     rb.AddForce(Quaternion.Euler(0, 0, angleDeg) * Vector2.right * 5000, ForceMode2D.Force);
-                    foreach (var item in thrower.GetComponents<Collider2D>())
+                    foreach (var collider in thrower.GetComponents<Collider2D>())
                     {
-                        item.enabled = true;
+                        collider.enabled = true;
                     }
                     thrower = null;
                 }
@@ -358,9 +358,9 @@ public class Player2D : MonoBehaviour
 
         Rigidbody2D rb = thrower.GetComponent<Rigidbody2D>();
         rb.gravityScale = 1;
-        foreach (var item in thrower.GetComponents<Collider2D>())
+        foreach (var collider in thrower.GetComponents<Collider2D>())
         {
-            item.enabled = true;
+            collider.enabled = true;
         }
         thrower = null;
     }
