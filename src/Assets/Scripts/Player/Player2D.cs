@@ -662,19 +662,19 @@ public class Player2D : MonoBehaviour
     {
         anim.SetTrigger("Hit");
 
-        Quaternion bulletDir = Quaternion.Euler(0, 0, 90);
+        Quaternion swingDir = Quaternion.Euler(0, 0, 90);
         List<Collider2D> hitColliders = new List<Collider2D>();
 
         for (float i = 0; i > -135; i -= 5)
         {
-            RaycastHit2D hit = Physics2D.Raycast(transform.position + new Vector3(0, 1), bulletDir * Vector2.right, 2, layerMask);
+            RaycastHit2D hit = Physics2D.Raycast(transform.position + new Vector3(0, 1), swingDir * Vector2.right, 2, layerMask);
             if (hit.collider != null && !hitColliders.Contains(hit.collider))
             {
                 hitColliders.Add(hit.collider);
                 PlaySound(hitSound);
                 if (hit.collider.GetComponent<Rigidbody2D>() != null)
                 {
-                    hit.collider.GetComponent<Rigidbody2D>().AddForceAtPosition(bulletDir * Vector2.right * 100, hit.point);
+                    hit.collider.GetComponent<Rigidbody2D>().AddForceAtPosition(swingDir * Vector2.right * 100, hit.point);
                 }
 
                 Debug.DrawLine(transform.position + new Vector3(0, 1), hit.point, Color.green, 1);
@@ -714,9 +714,9 @@ public class Player2D : MonoBehaviour
             }
             else
             {
-                Debug.DrawRay(transform.position + new Vector3(0, 1), bulletDir * Vector2.right * 2, Color.red, 1);
+                Debug.DrawRay(transform.position + new Vector3(0, 1), swingDir * Vector2.right * 2, Color.red, 1);
             }
-            bulletDir = Quaternion.Euler(0, 0, 90 + i * (int)transform.localScale.x);
+            swingDir = Quaternion.Euler(0, 0, 90 + i * (int)transform.localScale.x);
         }
     }
     #endregion
