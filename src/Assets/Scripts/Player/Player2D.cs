@@ -699,7 +699,6 @@ public class Player2D : MonoBehaviour
                 }
                 else if (hit.collider.GetComponent<EnemyBullet>())
                 {
-                    Quaternion rot = Quaternion.Inverse(hit.collider.transform.rotation);
                     hit.collider.GetComponent<EnemyBullet>().rb.velocity = transform.rotation * Vector2.up * hit.collider.GetComponent<EnemyBullet>().speed;
                     hit.collider.GetComponent<EnemyBullet>().Die();
                 }
