@@ -121,9 +121,9 @@ public class GameGuiManager : MonoBehaviour
 
         if (GameManager.control.settings.showScreenBlood)
         {
-            Color col2 = Color.white;
-            col2.a = 0.75f - (GameManager.control.health * 0.01333f);
-            damage.color = col2;
+            Color bloodColor = Color.white;
+            bloodColor.a = 0.75f - (GameManager.control.health * 0.01333f);
+            damage.color = bloodColor;
         }
     }
 

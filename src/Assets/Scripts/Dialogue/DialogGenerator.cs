@@ -125,9 +125,9 @@ public class DialogGenerator : MonoBehaviour
 
                 yield return new WaitUntil(() => pressed);
 
-                DialogBranch temp = currentDialog.branches[selected];
-                currentDialog.branches.Remove(temp);
-                currentDialog = temp;
+                DialogBranch chosenBranch = currentDialog.branches[selected];
+                currentDialog.branches.Remove(chosenBranch);
+                currentDialog = chosenBranch;
                 dialogNum = 0;
 
                 GameManager.control.guiManager.CloseDialogAnswers();
