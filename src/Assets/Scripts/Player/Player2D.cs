@@ -565,11 +565,11 @@ public class Player2D : MonoBehaviour
             GameObject bullet = Instantiate(gun.bulletPrefab, shot.position, bulletDir);
             bullet.GetComponent<Rigidbody2D>().AddRelativeForce(new Vector2(gun.bulletVelocity, 0), ForceMode2D.Force);
 
-            foreach (var cols in Physics2D.OverlapCircleAll(transform.position + new Vector3(0, 2, 0), 20))
+            foreach (var collider in Physics2D.OverlapCircleAll(transform.position + new Vector3(0, 2, 0), 20))
             {
-                if (cols.GetComponent<Enemy>() != null)
+                if (collider.GetComponent<Enemy>() != null)
                 {
-                    cols.GetComponent<Enemy>().cooldown = 600;                        
+                    collider.GetComponent<Enemy>().cooldown = 600;                        
                 }
             }
         }
