@@ -308,36 +308,36 @@ public class Enemy : MonoBehaviour
 
     bool CheckCollisions(out Vector3 normal)
     {
-        RaycastHit2D best = Physics2D.CircleCast(this.transform.position, 0.1f, Vector2.down, 0.1f, ground);
-        if (best.collider != null)
+        RaycastHit2D hit = Physics2D.CircleCast(this.transform.position, 0.1f, Vector2.down, 0.1f, ground);
+        if (hit.collider != null)
         {
-            normal = best.normal;
-            Debug.DrawLine(transform.position, best.point);
-            if (best.collider.tag == "Ground")
+            normal = hit.normal;
+            Debug.DrawLine(transform.position, hit.point);
+            if (hit.collider.tag == "Ground")
             {
                 return true;
             }
             return false;
         }
 
-        best = Physics2D.CircleCast(this.transform.position, 0.2f, Vector2.left, 0.5f, ground);
-        if (best.collider != null)
+        hit = Physics2D.CircleCast(this.transform.position, 0.2f, Vector2.left, 0.5f, ground);
+        if (hit.collider != null)
         {
-            normal = best.normal;
-            Debug.DrawLine(transform.position, best.point);
-            if (best.collider.tag == "Ground")
+            normal = hit.normal;
+            Debug.DrawLine(transform.position, hit.point);
+            if (hit.collider.tag == "Ground")
             {
                 return true;
             }
             return false;
         }
 
-        best = Physics2D.CircleCast(this.transform.position, 0.2f, Vector2.right, 0.5f, ground);
-        if (best.collider != null)
+        hit = Physics2D.CircleCast(this.transform.position, 0.2f, Vector2.right, 0.5f, ground);
+        if (hit.collider != null)
         {
-            normal = best.normal;
-            Debug.DrawLine(transform.position, best.point);
-            if (best.collider.tag == "Ground")
+            normal = hit.normal;
+            Debug.DrawLine(transform.position, hit.point);
+            if (hit.collider.tag == "Ground")
             {
                 return true;
             }
